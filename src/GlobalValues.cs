@@ -72,30 +72,35 @@ namespace ModernMemeMaker
         public static Person loggedInUser = null;
         public static bool hasCreatedAMeme = false;
 
-        public const string storageConnectionString = "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+        public static readonly string storageConnectionString = Environment.GetEnvironmentVariable("MEMES_STORAGE") ?? "DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
 
         // API
-        public const string UserLogInUrl = "https://memesapi.example/api/people/login";
+        /// <summary>
+        /// The API's host, from MEMES_API_URL when it is set.
+        /// </summary>
+        private static readonly string ApiHost = Environment.GetEnvironmentVariable("MEMES_API_URL") ?? "https://memesapi.example";
+
+        public static readonly string UserLogInUrl = ApiHost + "/api/people/login";
         /// <summary>
         /// Placeholders like {0} are filled with string.Format before the request.
         /// </summary>
-        public const string GetUserProfileUrl = "https://memesapi.example/api/people/profile/{0}";
+        public static readonly string GetUserProfileUrl = ApiHost + "/api/people/profile/{0}";
 
-        public const string InsertCommunityMemeUrl = "https://memesapi.example/api/communitymemes/insert";
-        public const string VisualizeCommunityMemeUrl = "https://memesapi.example/api/communitymemes/visualize/{0}"; //{0} -> community meme id
-        public const string GetCommunityMemeUrlById = "https://memesapi.example/api/communitymemes/get/{0}";
-        public const string GetPendingCommunityMemesUrl = "https://memesapi.example/api/communitymemes/get/pending/{0}"; //{0} -> admin id
+        public static readonly string InsertCommunityMemeUrl = ApiHost + "/api/communitymemes/insert";
+        public static readonly string VisualizeCommunityMemeUrl = ApiHost + "/api/communitymemes/visualize/{0}"; //{0} -> community meme id
+        public static readonly string GetCommunityMemeUrlById = ApiHost + "/api/communitymemes/get/{0}";
+        public static readonly string GetPendingCommunityMemesUrl = ApiHost + "/api/communitymemes/get/pending/{0}"; //{0} -> admin id
         /// <summary>
         /// Page number and page size fill the two placeholders in order.
         /// </summary>
-        public const string GetHotCommunityMemesUrl = "https://memesapi.example/api/communitymemes/hot/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
-        public const string GetNewCommunityMemesUrl = "https://memesapi.example/api/communitymemes/new/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
-        public const string GetBestOfCommunityMemesUrl = "https://memesapi.example/api/communitymemes/best/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
-        public const string UpvoteCommunityMemeUrl = "https://memesapi.example/api/communitymemes/upvote/{0}";
-        public const string DownvoteCommunityMemeUrl = "https://memesapi.example/api/communitymemes/downvote/{0}";
-        public const string GetUserActionsFromMemesIdListUrl = "https://memesapi.example/api/useractions/get/fromlist/{0}";
+        public static readonly string GetHotCommunityMemesUrl = ApiHost + "/api/communitymemes/hot/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
+        public static readonly string GetNewCommunityMemesUrl = ApiHost + "/api/communitymemes/new/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
+        public static readonly string GetBestOfCommunityMemesUrl = ApiHost + "/api/communitymemes/best/{0}/{1}"; // {0} -> PageNumber, {1} -> PageSize
+        public static readonly string UpvoteCommunityMemeUrl = ApiHost + "/api/communitymemes/upvote/{0}";
+        public static readonly string DownvoteCommunityMemeUrl = ApiHost + "/api/communitymemes/downvote/{0}";
+        public static readonly string GetUserActionsFromMemesIdListUrl = ApiHost + "/api/useractions/get/fromlist/{0}";
 
-        public const string GetTop10UsersUrl = "https://memesapi.example/api/people/top10";
+        public static readonly string GetTop10UsersUrl = ApiHost + "/api/people/top10";
 
         // Privacy Policy
         public const string PrivacyPolicyUrl = "https://memesstorage.example/communitymemes/Privacy%20Policy%20Play%20Store.html";

@@ -18,7 +18,7 @@ namespace ModernMemeMaker.Classes
         private static CloudBlobContainer GetContainer()
         {
             return Microsoft.WindowsAzure.Storage.CloudStorageAccount.Parse(
-                "DefaultEndpointsProtocol=https;AccountName=sampleaccount;AccountKey=YOUR_STORAGE_ACCOUNT_KEY;EndpointSuffix=core.windows.net").CreateCloudBlobClient().GetContainerReference("communitymemes");
+                GlobalValues.storageConnectionString).CreateCloudBlobClient().GetContainerReference("communitymemes");
         }
 
         public static async Task<string> UploadFileAsync(Stream stream)

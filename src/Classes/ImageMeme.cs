@@ -14,6 +14,7 @@ using Android.Text;
 using Android.Widget;
 
 using Microsoft.WindowsAzure.Storage.Blob;
+using Activity = Android.App.Activity;
 
 
 namespace ModernMemeMaker.Classes

@@ -14,7 +14,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<string> LogIn(string username, string password)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/people/login", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.UserLogInUrl, string.Empty));
 
             var json = JsonConvert.SerializeObject(new Person(username, password)
             {
@@ -41,7 +41,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<UserProfileWrapper> GetUserProfile(int id)
         {
-            var uri = string.Format("https://community-api.example/api/people/profile/" + id + "", string.Empty);
+            var uri = string.Format(GlobalValues.GetUserProfileUrl, id);
 
             var response = await client.GetAsync(uri);
             if (response.IsSuccessStatusCode)
@@ -55,7 +55,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<string> InsertCommunityMeme(CommunityMeme meme)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/insert", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.InsertCommunityMemeUrl, string.Empty));
 
             var json = JsonConvert.SerializeObject(meme);
 
@@ -77,7 +77,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<CommunityMeme> GetCommunityMeme(int id)
         {
-            var uri = string.Format("https://community-api.example/api/communitymemes/get/" + id + "", string.Empty);
+            var uri = string.Format(GlobalValues.GetCommunityMemeUrlById, id);
 
             var response = await client.GetAsync(uri);
             if (response.IsSuccessStatusCode)
@@ -91,7 +91,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<List<CommunityMeme>> GetPendingCommunityMemes()
         {
-            var uri = string.Format("https://community-api.example/api/communitymemes/get/pending/" + "PENDING_MEMES_KEY" + "", string.Empty);
+            var uri = string.Format(GlobalValues.GetPendingCommunityMemesUrl, "PENDING_MEMES_KEY");
 
             var response = await client.GetAsync(uri);
             if (response.IsSuccessStatusCode)
@@ -105,7 +105,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<List<CommunityMeme>> GetHotCommunityMemes(int page, int amount)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/hot/" + page + "/" + amount + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.GetHotCommunityMemesUrl, page, amount));
 
             var json = JsonConvert.SerializeObject(GlobalValues.loggedInUser);
 
@@ -123,7 +123,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<List<CommunityMeme>> GetNewCommunityMemes(int page, int amount)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/new/" + page + "/" + amount + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.GetNewCommunityMemesUrl, page, amount));
 
             var json = JsonConvert.SerializeObject(GlobalValues.loggedInUser);
 
@@ -141,7 +141,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<List<CommunityMeme>> GetBestOfCommunityMemes(int page, int amount)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/best/" + page + "/" + amount + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.GetBestOfCommunityMemesUrl, page, amount));
 
             var json = JsonConvert.SerializeObject(GlobalValues.loggedInUser);
 
@@ -160,14 +160,14 @@ namespace ModernMemeMaker.Classes
         public static async Task Visualize(int id)
         {
             if (!Helper.IsConnected()) return;
-            var uri = string.Format("https://community-api.example/api/communitymemes/visualize/" + id + "", string.Empty);
+            var uri = string.Format(GlobalValues.VisualizeCommunityMemeUrl, id);
 
             var response = await client.GetAsync(uri);
         }
 
         public static async Task<CommunityMeme> Upvote(CommunityMeme communityMeme, Person p)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/upvote/" + communityMeme.Id + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.UpvoteCommunityMemeUrl, communityMeme.Id));
 
             var json = JsonConvert.SerializeObject(p);
 
@@ -185,7 +185,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<CommunityMeme> Downvote(CommunityMeme communityMeme, Person p)
         {
-            var uri = new Uri(string.Format("https://community-api.example/api/communitymemes/downvote/" + communityMeme.Id + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.DownvoteCommunityMemeUrl, communityMeme.Id));
 
             var json = JsonConvert.SerializeObject(p);
 
@@ -204,7 +204,7 @@ namespace ModernMemeMaker.Classes
         public static async Task<List<UserAction>> GetUserActionsFromMemesIdList(List<int> memesIdList)
         {
             if (GlobalValues.loggedInUser == null) return new List<UserAction>();
-            var uri = new Uri(string.Format("https://community-api.example/api/useractions/get/fromlist/" + GlobalValues.loggedInUser.Id + "", string.Empty));
+            var uri = new Uri(string.Format(GlobalValues.GetUserActionsFromMemesIdListUrl, GlobalValues.loggedInUser.Id));
 
             var json = JsonConvert.SerializeObject(memesIdList);
 
@@ -223,7 +223,7 @@ namespace ModernMemeMaker.Classes
 
         public static async Task<List<KeyValuePair<int, string>>> GetTop10Users()
         {
-            var uri = string.Format("https://community-api.example/api/people/top10", string.Empty);
+            var uri = string.Format(GlobalValues.GetTop10UsersUrl, string.Empty);
             
             var response = await client.GetAsync(uri);
             if (response.IsSuccessStatusCode)
