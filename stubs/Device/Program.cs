@@ -18,6 +18,7 @@ static class Program
             return 2;
         }
         var phone = new Phone(typeof(ModernMemeMaker.Resource).Assembly);
+        phone.GrantPermissions = Environment.GetEnvironmentVariable("DEVICE_PERMISSIONS") != "deny";
         phone.Launch(args[0]);
         Show(phone);
         string line;
