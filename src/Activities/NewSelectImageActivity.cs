@@ -147,6 +147,7 @@ namespace ModernMemeMaker.Activities
         private void SetUp()
         {
             GetViews();
+            AzureStorage.Initialize();
             AdRequest request = new AdRequest.Builder().AddTestDevice("YOUR_TEST_DEVICE_ID").Build();
             _adView.LoadAd(request);
             NewMemeGalleryAdapter memeGalleryAdapter = new NewMemeGalleryAdapter(this, true, _imagePreviewImageView);

@@ -518,7 +518,8 @@ namespace ModernMemeMaker.Utils
                     {
                         logInDialog.Dismiss();
                     }
-                    ((NewCommunityMemesActivity)ctx).RecreateActivity();
+                    if (ctx is CommunityMemesActivity communityMemesActivity) communityMemesActivity.RecreateActivity();
+                    else ((NewCommunityMemesActivity)ctx).RecreateActivity();
                 }
                 else
                 {
@@ -622,7 +623,8 @@ namespace ModernMemeMaker.Utils
                         logInDialog.Dismiss();
                     }
                     GlobalValues.logInProcessed = false;
-                    ((NewUserProfileActivity)ctx).RecreateActivity();
+                    if (ctx is UserProfileActivity userProfileActivity) userProfileActivity.RecreateActivity();
+                    else ((NewUserProfileActivity)ctx).RecreateActivity();
                 }
                 else
                 {
@@ -725,7 +727,8 @@ namespace ModernMemeMaker.Utils
                     {
                         logInDialog.Dismiss();
                     }
-                    ((NewCommunityMemesActivity)ctx).RecreateActivity();
+                    if (ctx is CommunityMemesActivity communityMemesActivity) communityMemesActivity.RecreateActivity();
+                    else ((NewCommunityMemesActivity)ctx).RecreateActivity();
                 }
                 else
                 {
