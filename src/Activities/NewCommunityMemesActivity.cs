@@ -203,6 +203,7 @@ namespace ModernMemeMaker.Activities
             await Helper.CheckStoredLogInInfoAsync(this);
 
             curCommunityMeme = null;
+            _curPage = 0;
 
             communityMemesList = new List<CommunityMeme>();
             communityMemesList = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, 30);
@@ -276,6 +277,9 @@ namespace ModernMemeMaker.Activities
                 return;
 
             userActionsList.Remove(userAction);
+            // The replaced vote is undone here too, as the server undoes it.
+            if (userAction != null && userAction.ActionText == "upvote") meme.Upvotes -= 1;
+            else if (userAction != null && userAction.ActionText == "downvote") meme.Downvotes -= 1;
 
             if (actionText.Equals("upvote"))
             {
