@@ -5,6 +5,7 @@
 // Given MEMES_STORAGE (a storage connection string), it creates the blob container "communitymemes" at
 // its start, as the real service's storage account has it. It listens where --urls says.
 
+using ModernMemeMaker.Classes;
 using System.Text;
 using CloudStorageAccount = Microsoft.WindowsAzure.Storage.CloudStorageAccount;
 using StorageException = Microsoft.WindowsAzure.Storage.StorageException;
@@ -277,44 +278,4 @@ static class Body
 
     public static IResult Json(object value) =>
         Results.Content(JsonConvert.SerializeObject(value), "application/json", Encoding.UTF8);
-}
-
-// The app's classes, as they go over the wire.
-class Person
-{
-    public int Id { get; set; }
-    public string Username { get; set; }
-    public string Password { get; set; }
-    public DateTime DateCreated { get; set; }
-    public int Status { get; set; }
-    public string IpAddress { get; set; }
-}
-
-class CommunityMeme
-{
-    public int Id { get; set; }
-    public int OwnerId { get; set; }
-    public string OwnerUsername { get; set; }
-    public string FileName { get; set; }
-    public DateTime DateUploaded { get; set; }
-    public int Visualizations { get; set; }
-    public int Upvotes { get; set; }
-    public int Downvotes { get; set; }
-    public int Status { get; set; }
-}
-
-class UserAction
-{
-    public int Id { get; set; }
-    public int UserId { get; set; }
-    public string ActionText { get; set; }
-    public int CommunityMemeId { get; set; }
-    public DateTime DateAction { get; set; }
-}
-
-class UserProfileWrapper
-{
-    public int UserId, Points, Rank, TotalUpvotes, TotalDownvotes;
-    public string UserName;
-    public List<CommunityMeme> communityMemes;
 }
