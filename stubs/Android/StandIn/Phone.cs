@@ -180,7 +180,7 @@ namespace StandIn
 
         // ---- activities -------------------------------------------------------------------------
 
-        public Activity Top => Stack.LastOrDefault(a => !a.Finishing) ;
+        public Activity Top => Stack.LastOrDefault(a => !a.Finishing);
 
         /// <summary>Starts the app's launcher activity of that class name.</summary>
         public Activity Launch(string name)
@@ -244,7 +244,8 @@ namespace StandIn
             activity.NoHistory = Attr(type).NoHistory || (intent.Flags & ActivityFlags.NoHistory) != 0;
             Stack.Add(activity);
             activity.PerformCreate();
-            if (!activity.Finishing || Top == activity)
+            // An activity that finishes in OnCreate is neither started nor resumed, as on Android.
+            if (!activity.Finishing)
             {
                 activity.PerformStart();
                 activity.PerformResume();
