@@ -278,8 +278,8 @@ namespace ModernMemeMaker.Activities
 
             userActionsList.Remove(userAction);
             // The replaced vote is undone here too, as the server undoes it.
-            if (userAction != null && userAction.ActionText == "upvote") meme.Upvotes -= 1;
-            else if (userAction != null && userAction.ActionText == "downvote") meme.Downvotes -= 1;
+            if (userAction?.ActionText == "upvote") meme.Upvotes -= 1;
+            else if (userAction?.ActionText == "downvote") meme.Downvotes -= 1;
 
             if (actionText.Equals("upvote"))
             {
