@@ -494,14 +494,12 @@ namespace ModernMemeMaker.Activities
 
         private void OpenGallerySelectMeme()
         {
-            // This replaces the activity's own Intent, so a later RecreateActivity restarts from
-            // this picker intent rather than the original one.
-            Intent = new Intent();
-            Intent.SetType("image/*");
-            Intent.SetAction(Intent.ActionGetContent);
-            Intent.PutExtra(Intent.ExtraLocalOnly, true);
+            var intent = new Intent();
+            intent.SetType("image/*");
+            intent.SetAction(Intent.ActionGetContent);
+            intent.PutExtra(Intent.ExtraLocalOnly, true);
             // Request code 1000 is matched in OnActivityResult.
-            StartActivityForResult(Intent.CreateChooser(Intent, "Select Image"), 1000);
+            StartActivityForResult(Intent.CreateChooser(intent, "Select Image"), 1000);
         }
 
         private void ShareMemeButtonOnClick()

@@ -462,7 +462,8 @@ namespace ModernMemeMaker.Activities
 
         void SaveMemeButtonOnClick(object sender, EventArgs eventArgs)
         {
-            // memeBitmap is set only by a preview, so saving requires a preview first.
+            // memeBitmap is set only by a preview and dropped with each new picture, so saving
+            // requires a preview of the picture shown.
             if (imageMeme.memeBitmap == null)
             {   
                 Toast.MakeText(this, "Preview before saving!", ToastLength.Short).Show();
@@ -508,6 +509,7 @@ namespace ModernMemeMaker.Activities
                     // The cropper returns the URI of its result as a string in the "data" extra.
                     imageMeme.imageUri = Uri.Parse(data.Extras.GetString("data"));
                     imageMeme.originalImage = MediaStore.Images.Media.GetBitmap(ContentResolver, imageMeme.imageUri);
+                    imageMeme.memeBitmap = null;
 
                     _imageView.SetBackgroundResource(0);
                     _imageView.SetImageBitmap(imageMeme.originalImage);

@@ -428,7 +428,7 @@ namespace ModernMemeMaker.Activities
             _curPage++;
             var list = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, 30);
             communityMemesList.AddRange(list);
-            _mPager.Adapter.NotifyDataSetChanged();
+            _mPagerAdapter.UpdateMemesList(communityMemesList);
 
             if (Helper.IsLoggedIn())
                 userActionsList.AddRange(await RestService.GetUserActionsFromMemesIdList(list.Select(e => e.Id).ToList()));

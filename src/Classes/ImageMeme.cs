@@ -61,12 +61,11 @@ namespace ModernMemeMaker.Classes
             TextPaint p = new TextPaint();
             p.TextSize = GetScaledFontSize(originalImage.Height);
             p.SetTypeface(tf);
-            StaticLayout lout = new StaticLayout(_caption, p, (int)canvasSize[0], Layout.Alignment.AlignNormal, GlobalValues.lineSpacing, 0.0f, false);
-            // The text height is counted as scaled font size times line count. For example, a
-            // 400-pixel-high image at font 40 gives 32 per line, so two lines give 400 + 64 + 45 =
-            // 509. The 45 is the 15-pixel margin above the caption, between caption and image, and
-            // below the image.
-            canvasSize[1] = originalImage.Height + (GetScaledFontSize(originalImage.Height) * lout.LineCount) + 45;
+            // Measured at the width DrawMemeCanvas wraps at, so both break the caption alike.
+            StaticLayout lout = new StaticLayout(_caption, p, (int)canvasSize[0] - 15, Layout.Alignment.AlignNormal, GlobalValues.lineSpacing, 0.0f, false);
+            // The caption keeps the height of its laid-out lines. The 45 is the 15-pixel margin
+            // above the caption, between caption and image, and below the image.
+            canvasSize[1] = originalImage.Height + lout.Height + 45;
 
             return originalImage;
         }
@@ -84,9 +83,7 @@ namespace ModernMemeMaker.Classes
             p.SetTypeface(tf);
             p.AntiAlias = true;
             p.SubpixelText = true;
-            // The wrap width here is the canvas width minus 15, not the width used for measuring
-            // in HandleImageResize. If the two differ, the line count can differ and the caption
-            // can overlap the image.
+            // The wrap width, canvas width minus 15, is the one HandleImageResize measured at.
             StaticLayout lout = new StaticLayout(new Java.Lang.String(_caption), p, memeCanvas.Width - 15, Layout.Alignment.AlignNormal, GlobalValues.lineSpacing, 0.0f, false);
             memeCanvas.Save();
             memeCanvas.Translate(15, 15);

@@ -54,6 +54,7 @@ namespace ModernMemeMaker.Utils
                 // position to the filtered entry rather than the full list.
                 var assetFilename = listAdapter.matchMemes[e.Position]+"";
                 parentActivity.imageMeme.originalImage = GetBitmapFromAsset(assetFilename);
+                parentActivity.imageMeme.memeBitmap = null;
                 // Clearing the search text fires the text-changed handler, which resets the
                 // adapter to the full list for the next visit.
                 memeGallerySearchEditText.Text = "";
@@ -126,6 +127,7 @@ namespace ModernMemeMaker.Utils
                 return;
             }
             parentActivity.imageMeme.originalImage = GetBitmapFromAsset(assetFilename);
+            parentActivity.imageMeme.memeBitmap = null;
             memeGallerySearchEditText.Text = "";
             parentActivity._imageView.SetBackgroundResource(0);
             parentActivity._imageView.SetImageBitmap(parentActivity.imageMeme.originalImage);

@@ -42,7 +42,6 @@ app.MapPost("/api/communitymemes/insert", async (HttpRequest request) =>
 });
 app.MapGet("/api/communitymemes/visualize/{id:int}", (int id) => store.Visualize(id));
 app.MapGet("/api/communitymemes/get/{id:int}", (int id) => store.Get(id));
-app.MapGet("/api/communitymemes/get/pending/{key}", (string key) => Body.Json(new List<CommunityMeme>()));
 app.MapPost("/api/communitymemes/hot/{page:int}/{size:int}", (int page, int size) => store.Page("hot", page, size));
 app.MapPost("/api/communitymemes/new/{page:int}/{size:int}", (int page, int size) => store.Page("new", page, size));
 app.MapPost("/api/communitymemes/best/{page:int}/{size:int}", (int page, int size) => store.Page("best", page, size));

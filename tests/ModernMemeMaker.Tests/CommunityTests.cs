@@ -121,6 +121,44 @@ namespace ModernMemeMaker.Tests
         }
 
         [Fact]
+        public async Task AfterAnUploadFromTheFeedTheMenuStillSwitchesTheFeed()
+        {
+            await Seed(0);
+            var phone = Feed("nav_hot");
+            phone.PutPicture("mine.jpg", 300, 200);
+            await RestService.LogIn(AccountTests.NewName(), "secret");
+            phone.Tap("slideMenuButton");
+            phone.Menu("menu_item_upload");
+            phone.Pick("Pictures/mine.jpg");
+            Assert.Contains("toast: Meme uploaded", phone.Log);
+
+            phone.Tap("mainMenuButton");
+            phone.Menu("menu_item_new");
+
+            Assert.IsType<CommunityMemesActivity>(phone.Top);
+            Assert.DoesNotContain("== picker", phone.Screen());
+            Assert.NotNull(phone.Find<ViewPager>("pager").Adapter);
+        }
+
+        [Fact]
+        public async Task FeedV2PagesPastTheFirst30Memes()
+        {
+            await Seed(new int[35]);
+            var phone = AppPhone.New();
+            phone.Launch("NewSelectImageActivity");
+            phone.Tap("homeButton");
+            phone.Select("memeCategorySpinner", 2);
+            var feed = (NewCommunityMemesActivity)phone.Top;
+            var pager = phone.Find<ViewPager>("memePager");
+
+            phone.Do(() => pager.CurrentItem = 21);
+            phone.Do(() => pager.CurrentItem = 31);
+
+            Assert.True(feed.communityMemesList.Count > 30);
+            Assert.Contains("memePager (ViewPager) page 32 of " + feed.communityMemesList.Count, phone.Screen());
+        }
+
+        [Fact]
         public async Task FeedV2ShowsPointsAndAVoteReplacesTheEarlierOne()
         {
             var (owner, memes) = await Seed(3);

@@ -33,15 +33,39 @@ namespace ModernMemeMaker.Tests
 
             Draw(meme);
 
-            // 40 * 400 / 496 = 32 px a line; this caption takes three lines at 430 px in the font.
-            Assert.Equal(new[] { 430f, 400 + 32 * 3 + 45 }, meme.canvasSize);
-            Assert.Equal((430, 541), (meme.memeBitmap.Width, meme.memeBitmap.Height));
+            // 40 * 400 / 496 = 32 px font, a line of 32 × 1.15 × 1.03 px; this caption takes three
+            // lines at 415 px, 114 px.
+            Assert.Equal(new[] { 430f, 400 + 114 + 45 }, meme.canvasSize);
+            Assert.Equal((430, 559), (meme.memeBitmap.Width, meme.memeBitmap.Height));
             var pixels = meme.memeBitmap.Sk;
             Assert.Equal(SkiaSharp.SKColors.White, pixels.GetPixel(5, 5));
-            Assert.Equal(SkiaSharp.SKColors.Red, pixels.GetPixel(15, 541 - 15 - 400));
-            Assert.Equal(SkiaSharp.SKColors.Red, pixels.GetPixel(414, 525));
-            Assert.Equal(SkiaSharp.SKColors.White, pixels.GetPixel(420, 530));
+            Assert.Equal(SkiaSharp.SKColors.Red, pixels.GetPixel(15, 559 - 15 - 400));
+            Assert.Equal(SkiaSharp.SKColors.Red, pixels.GetPixel(414, 543));
+            Assert.Equal(SkiaSharp.SKColors.White, pixels.GetPixel(420, 548));
             Assert.True(Enumerable.Range(15, 200).Any(x => pixels.GetPixel(x, 30) != SkiaSharp.SKColors.White), "the caption is drawn");
+        }
+
+        [Fact]
+        public void ThePreviewKeepsRoomForEveryLineOfTheCaptionAsDrawn()
+        {
+            var phone = AppPhone.New();
+            phone.PutPicture("mine.jpg", 400, 400);
+            phone.Launch("ImageMemeActivity");
+            phone.Tap("selectImageButton");
+            phone.Pick("Pictures/mine.jpg");
+
+            phone.Type("captionEditText", "One does not simply walk into");
+            phone.Tap("previewMemeButton");
+
+            // Two lines at 415 px (one at 430), 76 px.
+            var pixels = phone.Picture("mainImageView").Sk;
+            Assert.Equal((430, 400 + 76 + 45), (pixels.Width, pixels.Height));
+            int pictureTop = pixels.Height - 15 - 400;
+            Assert.All(from y in Enumerable.Range(pictureTop - 15, 15) from x in Enumerable.Range(0, 430) select pixels.GetPixel(x, y),
+                c => Assert.Equal(SkiaSharp.SKColors.White, c));
+            // "into", the second line, shows above that margin.
+            Assert.Contains(from y in Enumerable.Range(pictureTop - 45, 30) from x in Enumerable.Range(15, 100) select pixels.GetPixel(x, y),
+                c => c != SkiaSharp.SKColors.White);
         }
 
         [Fact]

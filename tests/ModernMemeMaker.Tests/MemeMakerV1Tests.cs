@@ -110,6 +110,29 @@ namespace ModernMemeMaker.Tests
         }
 
         [Fact]
+        public void EachNewPictureDropsThePreviewSoSaveAsksForAPreviewOfIt()
+        {
+            var phone = AppPhone.New();
+            phone.PutPicture("mine.jpg", 640, 360);
+            phone.Launch("ImageMemeActivity");
+            var newPictures = new Action[]
+            {
+                () => { phone.Tap("button11"); phone.Item("listView1", 0); },
+                () => phone.Tap("randomizeButton"),
+                () => { phone.Tap("selectImageButton"); phone.Pick("Pictures/mine.jpg"); },
+            };
+
+            foreach (var newPicture in newPictures)
+            {
+                phone.Tap("previewMemeButton");
+                newPicture();
+                phone.Tap("saveMemeButton");
+                Assert.Equal("toast: Preview before saving!", phone.Log.Last());
+            }
+            Assert.DoesNotContain("toast: Meme saved!", phone.Log);
+        }
+
+        [Fact]
         public void ShareAsksForASaveFirstThenSharesTheSavedFile()
         {
             var phone = AppPhone.New();

@@ -103,7 +103,8 @@ namespace ModernMemeMaker.Tests
             phone.Tap("NextTextView");
             phone.Type("CaptionImage_CaptionEditText", "Top text");
             phone.Tap("CaptionImage_PreviewMemeTextView");
-            Assert.Equal((430, 500 + 40 + 45), phone.Picture("CaptionImage_MemePreview").Size());
+            // One line of the 40 px font takes 40 × 1.15 (the font's line) × 1.03 (lineSpacing), 48 px.
+            Assert.Equal((430, 500 + 48 + 45), phone.Picture("CaptionImage_MemePreview").Size());
 
             phone.Tap("CaptionImage_NextTextView");
             Assert.IsType<NewMemeFinishedActivity>(phone.Top);

@@ -41,7 +41,7 @@ namespace Android.Text
         internal float LineHeight => paint.SkFont.Spacing * spacingmult + spacingadd;
 
         /// <summary>Height of all the lines, as Android's getHeight.</summary>
-        internal int Height => (int)System.Math.Ceiling(LineHeight * lines.Count);
+        public int Height => (int)System.Math.Ceiling(LineHeight * lines.Count);
 
         /// <summary>Draws with the top of the first line at y = 0 and the lines between x = 0 and the width.</summary>
         public override void Draw(Android.Graphics.Canvas canvas)
