@@ -8,7 +8,10 @@ namespace ModernMemeMaker.Tests
     /// <summary>A new phone on its own data folder, with the app loaded, as a new user has it.</summary>
     static class AppPhone
     {
-        public static Phone New() => On(Path.Combine(Path.GetTempPath(), "mmm-tests", Guid.NewGuid().ToString("N")));
+        /// <summary>Taken before the first phone points TMPDIR at its own cache folder.</summary>
+        static readonly string Base = Path.Combine(Path.GetTempPath(), "mmm-tests");
+
+        public static Phone New() => On(Path.Combine(Base, Guid.NewGuid().ToString("N")));
 
         /// <summary>The app started anew (a new process) on that data folder.</summary>
         public static Phone On(string root)
