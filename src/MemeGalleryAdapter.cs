@@ -46,8 +46,8 @@ namespace ModernMemeMaker
 			{
 				var results = new FilterResults();
 
-				// An empty constraint restores the full list instead of building a filtered one,
-				// so results stay empty and only the reset's own notify refreshes the view.
+				// An empty constraint builds no filtered list, so the results stay empty and
+				// publishing them restores the full list.
 				if (!string.IsNullOrEmpty(constraint.ToString()))
 				{
 					var newListSuggestions = new List<string>();
@@ -62,18 +62,8 @@ namespace ModernMemeMaker
 							newListSuggestions.Add(asset);
 					}
 					
-					// The adapter's list is swapped on the filter call itself rather than in
-					// PublishResults, so the view only sees the change once PublishResults
-					// notifies.
-					_adapter.matchMemes = newListSuggestions;
-
-					results.Values = _adapter.matchMemes.ToArray();
-					results.Count = _adapter.matchMemes.Count;
-				}
-				
-				else
-				{
-					_adapter.ResetSearch();
+					results.Values = newListSuggestions.ToArray();
+					results.Count = newListSuggestions.Count;
 				}
 				
 				return results;
@@ -81,6 +71,14 @@ namespace ModernMemeMaker
 
 			protected override void PublishResults(ICharSequence constraint, FilterResults results)
 			{
+				// The list is swapped here, on the UI thread that reads it, and not on the
+				// filter's worker thread.
+				if (results.Values == null)
+				{
+					_adapter.ResetSearch();
+					return;
+				}
+				_adapter.matchMemes = ((string[])results.Values).ToList();
 				_adapter.NotifyDataSetChanged();   
 			}
 		}

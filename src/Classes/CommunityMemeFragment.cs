@@ -49,15 +49,21 @@ namespace ModernMemeMaker.Classes
 
         private async Task DownloadMeme()
         {
-            if (this.communityMeme != null)
+            try
             {
-                memeBitmap = AzureStorage.GetBitmapFromBytes(await AzureStorage.DownloadFileAsync(this.communityMeme.FileName));
-                if (memeBitmap != null)
+                if (this.communityMeme != null)
                 {
-                    imageView.SetImageBitmap(memeBitmap);
+                    memeBitmap = AzureStorage.GetBitmapFromBytes(await AzureStorage.DownloadFileAsync(this.communityMeme.FileName));
+                    if (memeBitmap != null)
+                    {
+                        imageView.SetImageBitmap(memeBitmap);
+                    }
                 }
             }
-            indeterminateProgressBar.Visibility = ViewStates.Invisible;
+            finally
+            {
+                indeterminateProgressBar.Visibility = ViewStates.Invisible;
+            }
         }
 
         public Bitmap GetBitmap() { return memeBitmap; }

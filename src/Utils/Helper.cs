@@ -94,7 +94,10 @@ namespace ModernMemeMaker.Utils
                 else if (IsDownloadsDocument(uri))
                 {
                     var id = Provider.DocumentsContract.GetDocumentId(uri);
-                    var contentUri = ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), Convert.ToInt64(id));
+                    // Newer downloads providers give ids such as "msf:24" that name no row here.
+                    if (!long.TryParse(id, out var downloadId))
+                        return null;
+                    var contentUri = ContentUris.WithAppendedId(Uri.Parse("content://downloads/public_downloads"), downloadId);
                     return GetDataColumn(context, contentUri, null, null, "_data");
                 }
                 else if (IsMediaDocument(uri))
@@ -116,6 +119,9 @@ namespace ModernMemeMaker.Utils
                     {
                         contentUri = Android.Provider.MediaStore.Audio.Media.ExternalContentUri;
                     }
+
+                    if (contentUri == null)
+                        return null;
 
                     var selection = "_id=?";
                     var selectionArgs = new string[] { split[1] };
@@ -727,8 +733,17 @@ namespace ModernMemeMaker.Utils
                     {
                         logInDialog.Dismiss();
                     }
-                    if (ctx is CommunityMemesActivity communityMemesActivity) communityMemesActivity.RecreateActivity();
-                    else ((NewCommunityMemesActivity)ctx).RecreateActivity();
+                    // The user's own votes are loaded first, then the vote asked for is made.
+                    if (ctx is CommunityMemesActivity communityMemesActivity)
+                    {
+                        await communityMemesActivity.GetUserReactionsAsync();
+                        await communityMemesActivity.HandleUserActionUI(meme, userAction);
+                    }
+                    else
+                    {
+                        await ((NewCommunityMemesActivity)ctx).GetUserReactionsAsync();
+                        await ((NewCommunityMemesActivity)ctx).HandleUserActionUI(meme, userAction);
+                    }
                 }
                 else
                 {
@@ -845,7 +860,9 @@ namespace ModernMemeMaker.Utils
             {
                 e.PrintStackTrace();
             }
-            return BitmapFactory.DecodeStream(istr);
+            var bitmap = BitmapFactory.DecodeStream(istr);
+            istr?.Close();
+            return bitmap;
         }
 
         public static void HideKeyboard(Activity activity)

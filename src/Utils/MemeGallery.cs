@@ -81,6 +81,7 @@ namespace ModernMemeMaker.Utils
             }
     
             var bitmap = BitmapFactory.DecodeStream(istr);
+            istr?.Close();
             
             return bitmap;
         }

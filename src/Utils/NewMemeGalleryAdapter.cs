@@ -178,21 +178,23 @@ namespace ModernMemeMaker.Utils
                             matches.Add(item);
                         }
                     }
-                    _adapter._matchMemes = matches;
-
                     //fill the result with the current constraint matches
                     results.Values = matches.ToArray();
                     results.Count = matches.Count;
-                }
-                else
-                {
-                    _adapter.ResetSearch();
                 }
                 return results;
             }
 
             protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
             {
+                // The list is swapped on the UI thread that reads it; empty results (an empty
+                // constraint) restore the full list.
+                if (results.Values == null)
+                {
+                    _adapter.ResetSearch();
+                    return;
+                }
+                _adapter._matchMemes = ((string[])results.Values).ToList();
                 _adapter.NotifyDataSetChanged();
             }
         }

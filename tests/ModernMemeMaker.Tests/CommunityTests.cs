@@ -78,9 +78,8 @@ namespace ModernMemeMaker.Tests
             phone.Type("edit_username", AccountTests.NewName());
             phone.Type("edit_password", "secret");
             phone.Tap("bt_login");
-            Assert.IsType<CommunityMemesActivity>(phone.Top);
-            phone.Tap("upvoteButton");
 
+            Assert.IsType<CommunityMemesActivity>(phone.Top);
             Assert.Equal(1, phone.Find<ViewPager>("pager").CurrentItem);
             Assert.Equal(2, (await RestService.GetCommunityMeme(memes[1].Id)).Upvotes);
             phone.Tap("leftArrowButton");
@@ -171,8 +170,6 @@ namespace ModernMemeMaker.Tests
             phone.Type("edit_username", AccountTests.NewName());
             phone.Type("edit_password", "secret");
             phone.Tap("bt_login");
-            phone.Select("memeCategorySpinner", 2);
-            phone.Tap("upvoteButton");
             var feed = (NewCommunityMemesActivity)phone.Top;
             phone.Do(() => phone.Find<ViewPager>("memePager").CurrentItem = 0);
             Assert.Equal("+4 points", Text(phone, "pointsTextView"));

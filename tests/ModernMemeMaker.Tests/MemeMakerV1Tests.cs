@@ -75,12 +75,14 @@ namespace ModernMemeMaker.Tests
             Assert.IsType<ImageMemeActivity>(phone.Top);
         }
 
-        [Fact]
-        public void APictureWithNoLocalPathGivesTheToast()
+        [Theory]
+        [InlineData("content://com.android.providers.media.documents/document/image%3A99")]
+        [InlineData("content://com.android.providers.downloads.documents/document/msf%3A24")]
+        public void APictureWithNoLocalPathGivesTheToast(string uri)
         {
             var phone = AppPhone.New();
             phone.Launch("ImageMemeActivity");
-            var data = new Intent { Data = Android.Net.Uri.Parse("content://com.android.providers.media.documents/document/image%3A99") };
+            var data = new Intent { Data = Android.Net.Uri.Parse(uri) };
 
             phone.Do(() => phone.Top.PerformActivityResult(1000, Result.Ok, data));
 

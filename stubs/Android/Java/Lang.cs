@@ -16,6 +16,8 @@ namespace Java.Lang
 
         public static implicit operator Object(string[] values) => values == null ? null : new Array(values);
 
+        public static explicit operator string[](Object value) => value == null ? null : (string[])((Array)value).Items;
+
         internal sealed class Array : Object
         {
             internal readonly object[] Items;
