@@ -56,6 +56,14 @@ namespace ModernMemeMaker.Activities
             AdHelper.LoadNewBannerAd(adView);
         }
 
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            // The running feed is reached again from another screen's menu: another mode reloads it.
+            if (intent.GetStringExtra("EXTRA_MEMES_MODE") != memesMode)
+                RecreateActivity(intent.GetStringExtra("EXTRA_MEMES_MODE"));
+        }
+
         private async void SetUpAsync()
         {
             SetContentView(Resource.Layout.CommunityMemesLayout);

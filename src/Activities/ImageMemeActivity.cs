@@ -67,7 +67,8 @@ namespace ModernMemeMaker.Activities
             // Any denied permission blocks the whole app, because SetUp never runs without all of
             // them.
             if (requestCode == 0) {
-                var granted = true;
+                // An interrupted request answers with no results, which grants nothing.
+                var granted = grantResults.Length > 0;
                 foreach (var result in grantResults) {
                     if (result != Permission.Granted) {
                         granted = false;
@@ -397,13 +398,13 @@ namespace ModernMemeMaker.Activities
         }
 
         /// <summary>
-        /// Async void lets the click handler start it; only Java.Lang.Exception is caught, so other
-        /// exception types escape the try.
+        /// Async void lets the click handler start it; a failed save closes the progress dialog
+        /// and says so in a toast.
         /// </summary>
         async void SaveImageMemeAsync() {
 
+            var dialog = Helper.CreateProgressDialog(this, "Saving...");
             try {
-                var dialog = Helper.CreateProgressDialog(this, "Saving...");
                 dialog.Show();
                 await Task.Run(() => {
                     // Saving runs off the UI thread so the progress dialog can display.
@@ -413,7 +414,8 @@ namespace ModernMemeMaker.Activities
 
                 Toast.MakeText(this, "Meme saved!", ToastLength.Short).Show();
 
-            } catch (Java.Lang.Exception e) {
+            } catch (Exception e) {
+                dialog.Dismiss();
                 Toast.MakeText(this, "Problem saving the meme! " + e.Message, ToastLength.Short).Show();
                 return;
             }
@@ -433,13 +435,13 @@ namespace ModernMemeMaker.Activities
                 }
 
                 if (Helper.IsLoggedIn()) {
-                    var dialog = Helper.CreateProgressDialog(this, "Uploading...");
+                    dialog = Helper.CreateProgressDialog(this, "Uploading...");
                     dialog.Show();
                     await imageMeme.UploadAsyncFromLastSaved(this);
                     dialog.Dismiss();
                 }
                 else {
-                    var dialog = Helper.CreateProgressDialog(this, "Logging in...");
+                    dialog = Helper.CreateProgressDialog(this, "Logging in...");
                     dialog.Show();
                     await Helper.CheckStoredLogInInfoAsync(this);
                     dialog.Dismiss();

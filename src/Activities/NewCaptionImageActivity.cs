@@ -79,7 +79,7 @@ namespace ModernMemeMaker.Activities
             {
                 string tempImagePath = Intent.GetStringExtra("tempImagePath");
                 bitmap = BitmapFactory.DecodeFile(tempImagePath);
-                if (bitmap.Width > 1024 || bitmap.Height > 1024)
+                if (bitmap != null && (bitmap.Width > 1024 || bitmap.Height > 1024))
                 {
                     bitmap = GetResizedBitmap(bitmap);
                 }

@@ -157,6 +157,8 @@ namespace ModernMemeMaker.Activities
             string[] memeCategory = new string[] { "Best", "Hot", "New" };
             var adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, memeCategory);
             _memeCategorySpinner.Adapter = adapter;
+            // The first selection loads the mode that the screen was started with.
+            _memeCategorySpinner.SetSelection(Array.FindIndex(memeCategory, c => c.ToLower() == _memesMode));
             _memeCategorySpinner.ItemSelected += (async (sender, args) =>
             {
                 if (!Helper.IsConnected())
@@ -248,7 +250,7 @@ namespace ModernMemeMaker.Activities
                 return;
             }
 
-            if (communityMemesList[_mPager.CurrentItem] == null)
+            if (communityMemesList?.ElementAtOrDefault(_mPager.CurrentItem) == null)
                 return;
 
             if (!Helper.IsLoggedIn())
@@ -313,7 +315,7 @@ namespace ModernMemeMaker.Activities
                 return;
             }
 
-            if (communityMemesList[_mPager.CurrentItem] == null)
+            if (communityMemesList?.ElementAtOrDefault(_mPager.CurrentItem) == null)
                 return;
 
             if (!Helper.IsLoggedIn())
@@ -477,7 +479,7 @@ namespace ModernMemeMaker.Activities
             if (_mPager == null)
                 return;
 
-            if (communityMemesList[_mPager.CurrentItem] == null)
+            if (communityMemesList?.ElementAtOrDefault(_mPager.CurrentItem) == null)
                 return;
 
             Intent intent = new Intent(this, typeof(NewUserProfileActivity));

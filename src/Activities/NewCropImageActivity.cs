@@ -31,6 +31,17 @@ namespace ModernMemeMaker.Activities
             SetContentView(Resource.Layout.newCrop);
             SetUp();
         }
+
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            // The running crop screen is reused for a picture picked anew, so it loads that one.
+            Intent = intent;
+            _cropImageView.SetImageUriAsync(Intent.GetStringExtra("fullImageUri") != null ?
+                Android.Net.Uri.Parse(Intent.GetStringExtra("fullImageUri")) :
+                Android.Net.Uri.WithAppendedPath(MediaStore.Images.Media.ExternalContentUri, Intent.GetStringExtra("imageUri")));
+        }
+
         void GetViews()
         {
             _backButton = FindViewById<ImageButton>(Resource.Id.backButton);
@@ -61,9 +72,10 @@ namespace ModernMemeMaker.Activities
                 Bitmap bitmap = _cropImageView.CroppedImage;
 
                 string tempImagePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tempImage.jpg");
-                var stream = System.IO.File.Open(tempImagePath, FileMode.Create);
-                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
-                stream.Close();
+                using (var stream = System.IO.File.Open(tempImagePath, FileMode.Create))
+                {
+                    bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+                }
 
                 Intent intent = new Intent(this, typeof(NewCaptionImageActivity));
                 intent.PutExtra("tempImagePath", tempImagePath);

@@ -100,9 +100,9 @@ namespace ModernMemeMaker.Activities
 
         private async void SaveMemeAsync(ImageMeme imageMeme)
         {
+            var dialog = Helper.CreateProgressDialog(this, "Saving...");
             try
             {
-                var dialog = Helper.CreateProgressDialog(this, "Saving...");
                 Helper.ShowProgressDialog(dialog);
 
                 await System.Threading.Tasks.Task.Run(() =>
@@ -115,6 +115,7 @@ namespace ModernMemeMaker.Activities
             }
             catch (Exception e)
             {
+                Helper.DismissProgressDialog(dialog);
                 Toast.MakeText(this, "Problem saving meme! " + e.Message, ToastLength.Short).Show();
                 return;
             }

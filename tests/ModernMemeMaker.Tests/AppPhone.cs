@@ -36,6 +36,15 @@ namespace ModernMemeMaker.Tests
             return path;
         }
 
+        /// <summary>Makes the memes' folder, Pictures/ModernMemeMaker, one that takes no files, as a
+        /// storage that refuses writes.</summary>
+        public static void RefusePictureWrites(this Phone phone)
+        {
+            var folder = Path.Combine(phone.SdCard, "Pictures", "ModernMemeMaker");
+            Directory.Delete(folder);
+            Directory.CreateSymbolicLink(folder, "/proc");
+        }
+
         /// <summary>The texts of a list's rows, as the adapter's views show them.</summary>
         public static List<string> Rows(this Phone phone, string id)
         {

@@ -89,6 +89,21 @@ namespace ModernMemeMaker.Tests
         }
 
         [Fact]
+        public async Task TheMemeMakersMenuSwitchesTheRunningFeedToItsMode()
+        {
+            await Seed(1, 0);
+            var phone = Feed("nav_best");
+            phone.Tap("mainMenuButton");
+            phone.Menu("menu_item_image_maker");
+
+            phone.Tap("topMenuButton");
+            phone.Menu("nav_newly_submitted");
+
+            Assert.IsType<CommunityMemesActivity>(phone.Top);
+            Assert.Equal("0", Text(phone, "pointsTextView"));
+        }
+
+        [Fact]
         public async Task OfflineFeedsAndVotesSayThereIsNoConnection()
         {
             await Seed(0);
@@ -183,6 +198,44 @@ namespace ModernMemeMaker.Tests
             Assert.Equal("+2 points", Text(phone, "pointsTextView"));
             Assert.Contains("background=icon_downvote_pressed", phone.Screen());
             Assert.Single(feed.userActionsList, a => a.CommunityMemeId == memes[0].Id);
+        }
+
+        [Fact]
+        public async Task FeedV2KeepsItsCategoryWhenALogInReloadsIt()
+        {
+            await Seed(0);
+            var phone = AppPhone.New();
+            phone.Launch("NewSelectImageActivity");
+            phone.Tap("homeButton");
+            phone.Select("memeCategorySpinner", 2);
+            phone.Tap("menuButton");
+            phone.Menu("menu_reset_password");
+            phone.Type("edit_username", AccountTests.NewName());
+            phone.Type("edit_password", "secret");
+
+            phone.Tap("bt_login");
+
+            Assert.Equal(2, phone.Find<Spinner>("memeCategorySpinner").SelectedItemPosition);
+            var newest = (await RestService.GetNewCommunityMemes(0, 1)).Single();
+            Assert.Equal(newest.Id, ((NewCommunityMemesActivity)phone.Top).communityMemesList[0].Id);
+        }
+
+        [Fact]
+        public async Task AVoteV2BeforeTheFeedHasLoadedDoesNothing()
+        {
+            await Seed(0);
+            var phone = AppPhone.New();
+            phone.Launch("NewSelectImageActivity");
+
+            phone.Do(() =>
+            {
+                phone.Top.StartActivity(new Android.Content.Intent(phone.Top, typeof(NewCommunityMemesActivity)));
+                phone.Post(() => phone.Find<Button>("upvoteButton").PerformClick());
+            });
+
+            Assert.Empty(phone.Crashes);
+            Assert.DoesNotContain("== dialog", phone.Screen());
+            Assert.NotEmpty(((NewCommunityMemesActivity)phone.Top).communityMemesList);
         }
 
         [Fact]

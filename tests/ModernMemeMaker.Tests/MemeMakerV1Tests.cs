@@ -135,6 +135,21 @@ namespace ModernMemeMaker.Tests
         }
 
         [Fact]
+        public void ASaveThatTheStorageRefusesClosesItsDialogAndSaysSo()
+        {
+            var phone = AppPhone.New();
+            phone.Launch("ImageMemeActivity");
+            phone.RefusePictureWrites();
+            phone.Tap("previewMemeButton");
+
+            phone.Tap("saveMemeButton");
+
+            Assert.Contains(phone.Log, l => l.StartsWith("toast: Problem saving the meme! "));
+            Assert.DoesNotContain("Saving...", phone.Screen());
+            Assert.DoesNotContain("Upload to Community Memes?", phone.Screen());
+        }
+
+        [Fact]
         public void ShareAsksForASaveFirstThenSharesTheSavedFile()
         {
             var phone = AppPhone.New();

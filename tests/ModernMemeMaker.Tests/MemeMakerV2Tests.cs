@@ -82,6 +82,42 @@ namespace ModernMemeMaker.Tests
         }
 
         [Fact]
+        public void APictureChosenAnewReachesTheRunningCropScreen()
+        {
+            var phone = AppPhone.New();
+            phone.PutPicture("first.jpg", 300, 200);
+            phone.PutPicture("second.jpg", 200, 300);
+            phone.Launch("NewSelectImageActivity");
+            phone.Select("imageOriginSpinner", 1);
+            phone.Tap("NextTextView");
+            phone.Tap("homeButton");
+            phone.Tap("newMemeButton");
+            phone.Select("imageOriginSpinner", 1);
+            phone.Item("imageSelectionGridView", 1);
+
+            phone.Tap("NextTextView");
+
+            Assert.IsType<NewCropImageActivity>(phone.Top);
+            Assert.Contains("cropImageView (CropImageView) picture 300x200", phone.Screen());
+        }
+
+        [Fact]
+        public void ACaptionScreenWhosePictureIsGoneSaysSoAndCloses()
+        {
+            var phone = AppPhone.New();
+            phone.Launch("NewSelectImageActivity");
+            var intent = new Android.Content.Intent(phone.Top, typeof(NewCaptionImageActivity));
+            intent.PutExtra("isFromCrop", true);
+            intent.PutExtra("tempImagePath", Path.Combine(phone.Root, "gone.jpg"));
+
+            phone.Do(() => phone.Top.StartActivity(intent));
+
+            Assert.Contains("toast: Something went wrong!", phone.Log);
+            Assert.IsType<NewSelectImageActivity>(phone.Top);
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
         public void ACroppedPictureOver1024IsShrunkToFit()
         {
             var phone = AppPhone.New();
@@ -141,6 +177,21 @@ namespace ModernMemeMaker.Tests
             Assert.IsType<NewSelectImageActivity>(phone.Top);
             Assert.Contains("finish NewMemeFinishedActivity", phone.Log);
             Assert.Contains("finish NewCaptionImageActivity", phone.Log);
+        }
+
+        [Fact]
+        public void ASaveOfTheFinishedMemeThatTheStorageRefusesClosesItsDialog()
+        {
+            var phone = AppPhone.New();
+            phone.Launch("NewSelectImageActivity");
+            phone.Tap("NextTextView");
+            phone.Tap("CaptionImage_NextTextView");
+            phone.RefusePictureWrites();
+
+            phone.Tap("MemeFinished_SaveTextView");
+
+            Assert.Contains(phone.Log, l => l.StartsWith("toast: Problem saving meme! "));
+            Assert.DoesNotContain("Saving...", phone.Screen());
         }
 
         [Fact]

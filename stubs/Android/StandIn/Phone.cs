@@ -221,14 +221,17 @@ namespace StandIn
                     Create(type, intent, from, requestCode);
                     return;
                 }
-                BringToFront(existing, top);
+                Reuse(existing, intent, top);
                 return;
             }
             if (existing != null && existing == top && attr.LaunchMode == LaunchMode.SingleTop)
+            {
+                existing.PerformNewIntent(intent);
                 return;
+            }
             if (existing != null && (flags & ActivityFlags.ReorderToFront) != 0)
             {
-                BringToFront(existing, top);
+                Reuse(existing, intent, top);
                 return;
             }
             Create(type, intent, from, requestCode);
@@ -251,6 +254,15 @@ namespace StandIn
                 activity.PerformResume();
             }
             Leave(below);
+        }
+
+        /// <summary>The running activity gets the new intent (OnNewIntent) and comes to the front,
+        /// unless it finished there.</summary>
+        private void Reuse(Activity activity, Intent intent, Activity top)
+        {
+            activity.PerformNewIntent(intent);
+            if (!activity.Finishing)
+                BringToFront(activity, top);
         }
 
         private void BringToFront(Activity activity, Activity top)

@@ -60,6 +60,8 @@ namespace Android.App
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
+        protected virtual void OnNewIntent(Intent intent) { }
+
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public virtual void OnBackPressed() => Finish();
@@ -69,6 +71,8 @@ namespace Android.App
         internal void PerformStart() => OnStart();
 
         internal void PerformResume() => OnResume();
+
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 

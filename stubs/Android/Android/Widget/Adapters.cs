@@ -190,24 +190,35 @@ namespace Android.Widget
 
         public int SelectedItemPosition { get; private set; } = -1;
 
+        /// <summary>The position that ItemSelected was last raised for.</summary>
+        private int notifiedPosition = -1;
+
         public override BaseAdapter Adapter
         {
             get => base.Adapter;
             set
             {
                 base.Adapter = value;
-                SelectedItemPosition = -1;
+                SelectedItemPosition = notifiedPosition = -1;
                 if (value != null && value.Count > 0)
                     SetSelection(0);
             }
         }
 
+        /// <summary>As on Android, the selections made before the spinner's next layout (the
+        /// posted work) raise one ItemSelected, for the last of them.</summary>
         public void SetSelection(int position)
         {
             if (position == SelectedItemPosition)
                 return;
             SelectedItemPosition = position;
-            Phone.Current.Post(() => RaiseItemSelected(position));
+            Phone.Current.Post(() =>
+            {
+                if (SelectedItemPosition == notifiedPosition)
+                    return;
+                notifiedPosition = SelectedItemPosition;
+                RaiseItemSelected(notifiedPosition);
+            });
         }
 
         internal override string Describe()
