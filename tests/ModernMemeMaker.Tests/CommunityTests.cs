@@ -170,6 +170,8 @@ namespace ModernMemeMaker.Tests
 
             Assert.True(feed.communityMemesList.Count > 30);
             Assert.Contains("memePager (ViewPager) page 32 of " + feed.communityMemesList.Count, phone.Screen());
+            phone.Select("memeCategorySpinner", 0);
+            Assert.Equal((await RestService.GetBestOfCommunityMemes(0, 1)).Single().Id, feed.communityMemesList[0].Id);
         }
 
         [Fact]
