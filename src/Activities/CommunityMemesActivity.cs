@@ -506,8 +506,8 @@ namespace ModernMemeMaker.Activities
             intent.SetType("image/*");
             intent.SetAction(Intent.ActionGetContent);
             intent.PutExtra(Intent.ExtraLocalOnly, true);
-            // Request code 1000 is matched in OnActivityResult.
-            StartActivityForResult(Intent.CreateChooser(intent, "Select Image"), 1000);
+            // Request code PickImageId is matched in OnActivityResult.
+            StartActivityForResult(Intent.CreateChooser(intent, "Select Image"), (int)ActivityIdEnum.PickImageId);
         }
 
         private void ShareMemeButtonOnClick()
@@ -518,7 +518,7 @@ namespace ModernMemeMaker.Activities
         {
             switch (requestCode)
             {
-                case 1000:
+                case (int)ActivityIdEnum.PickImageId:
                     if (resultCode == Result.Ok && data != null)
                     {
                         try

@@ -55,8 +55,8 @@ namespace ModernMemeMaker.Activities
             }
 
             if (!grantedAll) {
-                // Request code 0 is matched in OnRequestPermissionsResult.
-                RequestPermissions(GlobalValues.permissionsNeeded, 0);
+                // requestPermissionsId is matched in OnRequestPermissionsResult.
+                RequestPermissions(GlobalValues.permissionsNeeded, GlobalValues.requestPermissionsId);
             } else {
                 SetUp();
             }
@@ -66,7 +66,7 @@ namespace ModernMemeMaker.Activities
         {
             // Any denied permission blocks the whole app, because SetUp never runs without all of
             // them.
-            if (requestCode == 0) {
+            if (requestCode == GlobalValues.requestPermissionsId) {
                 // An interrupted request answers with no results, which grants nothing.
                 var granted = grantResults.Length > 0;
                 foreach (var result in grantResults) {
@@ -205,7 +205,7 @@ namespace ModernMemeMaker.Activities
             _imageView = FindViewById<ImageView>(Resource.Id.mainImageView);
 
             var randomizeButton = FindViewById<Button>(Resource.Id.randomizeButton);
-            // The chooser uses request code 1000, handled in OnActivityResult, which hands off to
+            // The chooser uses request code PickImageId, handled in OnActivityResult, which hands off to
             // cropping with code 2000.
             var selectImageButton = FindViewById<Button>(Resource.Id.selectImageButton);
             var shareMemeButton = FindViewById<Button>(Resource.Id.shareMemeButton);
@@ -316,7 +316,7 @@ namespace ModernMemeMaker.Activities
             // Asks for local content only, because later steps need a file path from
             // Helper.GetPathToMedia.
             Intent.PutExtra(Intent.ExtraLocalOnly, true);
-            StartActivityForResult(Intent.CreateChooser(Intent, "Select Image"), 1000);
+            StartActivityForResult(Intent.CreateChooser(Intent, "Select Image"), (int)ActivityIdEnum.PickImageId);
         }
 
         void RandomMemeButtonOnClick(object sender, EventArgs eventArgs)
@@ -477,7 +477,7 @@ namespace ModernMemeMaker.Activities
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) {
 
-            if (requestCode == 1000 && resultCode == Result.Ok && data != null) {
+            if (requestCode == (int)ActivityIdEnum.PickImageId && resultCode == Result.Ok && data != null) {
                 try {
                     // A null path means the picture is not stored locally, and the cropper cannot
                     // be used with it.

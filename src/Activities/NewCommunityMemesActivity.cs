@@ -517,7 +517,7 @@ namespace ModernMemeMaker.Activities
             Intent.SetType("image/*");
             Intent.SetAction(Intent.ActionGetContent);
             Intent.PutExtra(Intent.ExtraLocalOnly, true);
-            StartActivityForResult(Intent.CreateChooser(Intent, "Select Image"), 1000);
+            StartActivityForResult(Intent.CreateChooser(Intent, "Select Image"), (int)ActivityIdEnum.PickImageId);
         }
 
         async Task ShareMeme()
@@ -565,7 +565,7 @@ namespace ModernMemeMaker.Activities
 
         protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == 1000 && resultCode == Result.Ok && data != null)
+            if (requestCode == (int)ActivityIdEnum.PickImageId && resultCode == Result.Ok && data != null)
             {
                 try
                 {

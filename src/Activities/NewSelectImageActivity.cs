@@ -76,16 +76,16 @@ namespace ModernMemeMaker.Activities
             if (toDo)
                 SetUp();
             else
-                RequestPermissions(GlobalValues.permissionsNeeded, 0);
+                RequestPermissions(GlobalValues.permissionsNeeded, GlobalValues.requestPermissionsId);
         }
 
         /// <summary>
-        /// Request code 0 matches the one passed in TryGetPermissions. Any denial shows a dialog
+        /// requestPermissionsId is the request code passed in TryGetPermissions. Any denial shows a dialog
         /// that can't be dismissed and only closes the screen.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
-            if (requestCode != 0)
+            if (requestCode != GlobalValues.requestPermissionsId)
                 return;
             bool toDo = true;
             // An empty result array (a cancelled request) counts as all granted here.
