@@ -96,7 +96,7 @@ namespace ModernMemeMaker
 			var photoImageView = (ImageView)v.FindViewById(Resource.Id.list_image);
 			// The label drops everything from the first dot, so "doge.png" shows as "DOGE".
 			nameTextView.Text = matchMemes[position].Split('.')[0].ToUpper();
-			Square.Picasso.Picasso.With(context).Load("file:///android_asset/memes-gallery/" + matchMemes[position]).Into(photoImageView);
+			Square.Picasso.Picasso.With(context).Load("file:///android_asset/" + GlobalValues.memesGalleryPath + matchMemes[position]).Into(photoImageView);
 			return v;
 		}
 		

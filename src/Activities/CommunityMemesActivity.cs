@@ -93,7 +93,7 @@ namespace ModernMemeMaker.Activities
             communityMemesList = new List<CommunityMeme>();
             // The first fetch asks for page 0 because curPage is still at its default, 30 memes
             // per page.
-            communityMemesList = await Helper.GetCommunityMemesFromMode(memesMode, curPage, 30);
+            communityMemesList = await Helper.GetCommunityMemesFromMode(memesMode, curPage, GlobalValues.amountMemesPerPage);
             // An empty first page is treated as a fetch failure and stops setup before the pager
             // exists.
             if (communityMemesList.Count == 0)
@@ -374,7 +374,7 @@ namespace ModernMemeMaker.Activities
             // before the request, so a failed page is skipped, not retried.
             IsGettingNewPage = true;
             curPage++;
-            var newList = await Helper.GetCommunityMemesFromMode(memesMode, curPage, 30);
+            var newList = await Helper.GetCommunityMemesFromMode(memesMode, curPage, GlobalValues.amountMemesPerPage);
             communityMemesList.AddRange(newList);
             // The pager is told about the new items at once so it can swipe past the old end.
             mPager.Adapter.NotifyDataSetChanged();

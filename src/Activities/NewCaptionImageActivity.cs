@@ -79,7 +79,7 @@ namespace ModernMemeMaker.Activities
             {
                 string tempImagePath = Intent.GetStringExtra("tempImagePath");
                 bitmap = BitmapFactory.DecodeFile(tempImagePath);
-                if (bitmap != null && (bitmap.Width > 1024 || bitmap.Height > 1024))
+                if (bitmap != null && (bitmap.Width > GlobalValues.maxWidth || bitmap.Height > GlobalValues.maxHeight))
                 {
                     bitmap = GetResizedBitmap(bitmap);
                 }
@@ -171,7 +171,7 @@ namespace ModernMemeMaker.Activities
 
         private Bitmap GetResizedBitmap(Bitmap bm)
         {
-            var scale = Math.Min(1024f / bm.Width, 1024f / bm.Height);
+            var scale = Math.Min((float)GlobalValues.maxWidth / bm.Width, (float)GlobalValues.maxHeight / bm.Height);
             var imageWidth = bm.Width;
             var imageHeight = bm.Height;
             Matrix matrix = new Matrix();

@@ -208,7 +208,7 @@ namespace ModernMemeMaker.Activities
             _curPage = 0;
 
             communityMemesList = new List<CommunityMeme>();
-            communityMemesList = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, 30);
+            communityMemesList = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, GlobalValues.amountMemesPerPage);
 
             if (communityMemesList.Count == 0)
             {
@@ -428,7 +428,7 @@ namespace ModernMemeMaker.Activities
             _IsGettingNewPage = true;
 
             _curPage++;
-            var list = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, 30);
+            var list = await Helper.GetCommunityMemesFromMode(_memesMode, _curPage, GlobalValues.amountMemesPerPage);
             communityMemesList.AddRange(list);
             _mPagerAdapter.UpdateMemesList(communityMemesList);
 

@@ -29,6 +29,6 @@ namespace ModernMemeMaker.Classes
 
         public Person() { }
 
-        public bool IsBanned() { return Status == 1; }
+        public bool IsBanned() { return Status == (int)UserStatusEnum.Banned; }
     }
 }

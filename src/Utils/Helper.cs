@@ -829,7 +829,7 @@ namespace ModernMemeMaker.Utils
         {
             if (IsFromInbuiltGallery)
             {
-                Picasso.With(imageView.Context).Load("file:///android_asset/memes-gallery/" + imagePath).Into(imageView);
+                Picasso.With(imageView.Context).Load("file:///android_asset/" + GlobalValues.memesGalleryPath + imagePath).Into(imageView);
             }
             else
             {
@@ -841,7 +841,7 @@ namespace ModernMemeMaker.Utils
         {
             if (IsFromInbuiltGallery)
             {
-                Picasso.With(imageView.Context).Load("file:///android_asset/memes-gallery/" + imagePath).Into(imageView);
+                Picasso.With(imageView.Context).Load("file:///android_asset/" + GlobalValues.memesGalleryPath + imagePath).Into(imageView);
             }
             else
             {
@@ -854,7 +854,7 @@ namespace ModernMemeMaker.Utils
             IO.Stream istr = null;
             try
             {
-                istr = Application.Context.Assets.Open("memes-gallery/" + strName);
+                istr = Application.Context.Assets.Open(GlobalValues.memesGalleryPath + strName);
             }
             catch (Java.IO.IOException e)
             {
@@ -877,7 +877,7 @@ namespace ModernMemeMaker.Utils
 
         public static bool ShouldShowInterstitial()
         {
-            return (DateTime.Now - GlobalValues.lastInterstitialShown).TotalSeconds > 30;
+            return (DateTime.Now - GlobalValues.lastInterstitialShown).TotalSeconds > GlobalValues.interstitialIntervalSeconds;
         }
 
         public static Intent CreateShareIntent(Android.Net.Uri imageUri) {

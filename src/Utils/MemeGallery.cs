@@ -32,7 +32,7 @@ namespace ModernMemeMaker.Utils
         {
             // The gallery list is whatever file names sit under the memes-gallery assets folder,
             // in the order AssetManager returns them.
-            memes_names = Application.Context.Assets.List("memes-gallery").ToList();
+            memes_names = Application.Context.Assets.List(GlobalValues.memesGalleryName).ToList();
             listAdapter = new MemeGalleryAdapter(parentActivity, memes_names);
             memeGalleryListView = parentActivity.FindViewById<ListView>(Resource.Id.listView1);
             memeGalleryListView.Adapter = listAdapter;
@@ -73,7 +73,7 @@ namespace ModernMemeMaker.Utils
             {
                 // If opening fails the stream stays null and the failure is only printed, so the
                 // decode below receives null.
-                istr = assetManager.Open("memes-gallery/" + strName);
+                istr = assetManager.Open(GlobalValues.memesGalleryPath + strName);
             }
             catch (Java.IO.IOException e)
             {

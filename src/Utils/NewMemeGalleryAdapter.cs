@@ -25,7 +25,7 @@ namespace ModernMemeMaker.Utils
         public NewMemeGalleryAdapter(Context c, bool UseInbuiltMemesGallery, ImageView parentImageView)
         {
 			_context = c;
-            _images = UseInbuiltMemesGallery ? Application.Context.Assets.List("memes-gallery").ToList() :
+            _images = UseInbuiltMemesGallery ? Application.Context.Assets.List(GlobalValues.memesGalleryName).ToList() :
                 getUserGalleryImagesPath();
 
             _isFromInbuiltGallery = UseInbuiltMemesGallery;
