@@ -109,9 +109,9 @@ namespace ModernMemeMaker.Activities
             var mainMenuButton = FindViewById<Button>(Resource.Id.mainMenuButton);
             mainMenuButton.Click += ShowMainMenu;
             
-            var communityMemenButton = FindViewById<Button>(Resource.Id.slideMenuButton);
-            communityMemenButton.Visibility = ViewStates.Visible;
-            communityMemenButton.Click += ShowCommunityMemesMenu;
+            var communityMemesMenuButton = FindViewById<Button>(Resource.Id.slideMenuButton);
+            communityMemesMenuButton.Visibility = ViewStates.Visible;
+            communityMemesMenuButton.Click += ShowCommunityMemesMenu;
             
             pointsTextView = FindViewById<TextView>(Resource.Id.pointsTextView);
             pointsTextView.Visibility = ViewStates.Visible;
@@ -329,11 +329,11 @@ namespace ModernMemeMaker.Activities
         {
             // Only the first reaction on this meme counts; any reaction hides both vote buttons so
             // each meme gets one vote from this screen.
-            var hasUserInteracted = userActionsList.FirstOrDefault(e => e.CommunityMemeId == meme.Id);
-            if (hasUserInteracted != null)
+            var userAction = userActionsList.FirstOrDefault(e => e.CommunityMemeId == meme.Id);
+            if (userAction != null)
             {
                 // The action text gets a "d" added, so "upvote" reads "You upvoted this meme".
-                userActionTextView.Text = "You " + hasUserInteracted.ActionText + "d this meme";
+                userActionTextView.Text = "You " + userAction.ActionText + "d this meme";
                 userActionTextView.Visibility = ViewStates.Visible;
                 upvoteButton.Visibility = ViewStates.Invisible;
                 downvoteButton.Visibility = ViewStates.Invisible;

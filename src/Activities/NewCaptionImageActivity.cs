@@ -47,10 +47,10 @@ namespace ModernMemeMaker.Activities
             _nextTextView = FindViewById<TextView>(Resource.Id.CaptionImage_NextTextView);
             _memePreviewImageView = FindViewById<ImageView>(Resource.Id.CaptionImage_MemePreview);
             _captionEditText = FindViewById<EditText>(Resource.Id.CaptionImage_CaptionEditText);
-            View _toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
-            _homeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
-            _newMemeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
-            _userProfileButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
+            View toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
+            _homeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
+            _newMemeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
+            _userProfileButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
         }
 
         private void SetUp()
@@ -176,9 +176,9 @@ namespace ModernMemeMaker.Activities
             var imageHeight = bm.Height;
             Matrix matrix = new Matrix();
             matrix.PostScale(scale, scale);
-            Bitmap croppedBitmap = Bitmap.CreateBitmap(bm, 0, 0, imageWidth, imageHeight, matrix, false);
+            Bitmap resizedBitmap = Bitmap.CreateBitmap(bm, 0, 0, imageWidth, imageHeight, matrix, false);
             bm.Recycle();
-            return croppedBitmap;
+            return resizedBitmap;
         }
 
         private void PreviewImageMeme(ImageMeme imageMeme)

@@ -41,10 +41,10 @@ namespace ModernMemeMaker.Activities
             _doneTextView = FindViewById<TextView>(Resource.Id.MemeFinished_DoneTextView);
             _saveTextView = FindViewById<TextView>(Resource.Id.MemeFinished_SaveTextView);
             _shareTextView = FindViewById<TextView>(Resource.Id.MemeFinished_ShareTextView);
-            View _toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
-            _homeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
-            _newMemeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
-            _userProfileButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
+            View toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
+            _homeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
+            _newMemeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
+            _userProfileButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
         }
 
         private void SetUp()
@@ -132,30 +132,30 @@ namespace ModernMemeMaker.Activities
 
                 if (Helper.IsLoggedIn())
                 {
-                    var includeDialog = Helper.CreateProgressDialog(this, "Uploading...");
-                    Helper.ShowProgressDialog(includeDialog);
+                    var progressDialog = Helper.CreateProgressDialog(this, "Uploading...");
+                    Helper.ShowProgressDialog(progressDialog);
 
                     await imageMeme.UploadAsyncFromLastSaved(this);
 
-                    Helper.DismissProgressDialog(includeDialog);
+                    Helper.DismissProgressDialog(progressDialog);
                 }
                 else
                 {
-                    var includeDialog = Helper.CreateProgressDialog(this, "Logging in...");
-                    Helper.ShowProgressDialog(includeDialog);
+                    var progressDialog = Helper.CreateProgressDialog(this, "Logging in...");
+                    Helper.ShowProgressDialog(progressDialog);
 
                     await Helper.CheckStoredLogInInfoAsync(this);
 
-                    Helper.DismissProgressDialog(includeDialog);
+                    Helper.DismissProgressDialog(progressDialog);
 
                     if (GlobalValues.loggedInUser != null)
                     {
-                        includeDialog = Helper.CreateProgressDialog(this, "Uploading...");
-                        Helper.ShowProgressDialog(includeDialog);
+                        progressDialog = Helper.CreateProgressDialog(this, "Uploading...");
+                        Helper.ShowProgressDialog(progressDialog);
 
                         await imageMeme.UploadAsyncFromLastSaved(this);
 
-                        Helper.DismissProgressDialog(includeDialog);
+                        Helper.DismissProgressDialog(progressDialog);
                     }
                     else
                     {

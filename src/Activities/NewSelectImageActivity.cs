@@ -30,7 +30,7 @@ namespace ModernMemeMaker.Activities
         private ImageView _imagePreviewImageView;
         private TextView _nextTextView;
         private RelativeLayout _imageOriginLayout;
-        private LinearLayout _searchRelativeLayout;
+        private LinearLayout _searchLayout;
         private ImageButton _searchButton;
         private ImageButton _closeSearchButton;
         private EditText _searchEditText;
@@ -69,11 +69,11 @@ namespace ModernMemeMaker.Activities
         /// </summary>
         private void TryGetPermissions()
         {
-            bool toDo = true;
+            bool grantedAll = true;
             foreach (string perm in GlobalValues.permissionsNeeded)
                 if (CheckSelfPermission(perm) != Permission.Granted)
-                    toDo = false;
-            if (toDo)
+                    grantedAll = false;
+            if (grantedAll)
                 SetUp();
             else
                 RequestPermissions(GlobalValues.permissionsNeeded, GlobalValues.requestPermissionsId);
@@ -87,12 +87,12 @@ namespace ModernMemeMaker.Activities
         {
             if (requestCode != GlobalValues.requestPermissionsId)
                 return;
-            bool toDo = true;
+            bool granted = true;
             // An empty result array (a cancelled request) counts as all granted here.
             foreach (Permission p in grantResults)
                 if (p != Permission.Granted)
-                    toDo = false;
-            if (toDo)
+                    granted = false;
+            if (granted)
                 SetUp();
             else
             {
@@ -111,7 +111,7 @@ namespace ModernMemeMaker.Activities
         /// </summary>
         public override void OnBackPressed()
         {
-            if (_searchRelativeLayout.Visibility == ViewStates.Visible)
+            if (_searchLayout.Visibility == ViewStates.Visible)
                 _closeSearchButton.PerformClick();
             else
                 base.OnBackPressed();
@@ -125,7 +125,7 @@ namespace ModernMemeMaker.Activities
             _nextTextView = FindViewById<TextView>(Resource.Id.NextTextView);
             _searchButton = FindViewById<ImageButton>(Resource.Id.searchButton);
             _imageOriginLayout = FindViewById<RelativeLayout>(Resource.Id.imageOriginLayout);
-            _searchRelativeLayout = FindViewById<LinearLayout>(Resource.Id.searchLayout);
+            _searchLayout = FindViewById<LinearLayout>(Resource.Id.searchLayout);
             _closeSearchButton = FindViewById<ImageButton>(Resource.Id.closeSearchButton);
             _searchEditText = FindViewById<EditText>(Resource.Id.searchEditText);
             View bottomBar = FindViewById<View>(Resource.Id.bottomBar);
@@ -236,13 +236,13 @@ namespace ModernMemeMaker.Activities
             _searchButton.Click += delegate (object sender, EventArgs args) 
             {
                 _imageOriginLayout.Visibility = ViewStates.Gone;
-                _searchRelativeLayout.Visibility = ViewStates.Visible;
+                _searchLayout.Visibility = ViewStates.Visible;
             };
 
             _closeSearchButton.Click += delegate (object sender, EventArgs args)
             {
                 Helper.HideKeyboard(this);
-                _searchRelativeLayout.Visibility = ViewStates.Gone;
+                _searchLayout.Visibility = ViewStates.Gone;
                 _imageOriginLayout.Visibility = ViewStates.Visible;
             };
 

@@ -251,10 +251,10 @@ namespace ModernMemeMaker.Activities
             _acceptedMemesTextView = FindViewById<TextView>(Resource.Id.UserProfile_AcceptedMemesTextView);
             _logInButton = FindViewById<Button>(Resource.Id.UserProfile_LogInButton);
             _menuButton = FindViewById<ImageButton>(Resource.Id.UserProfile_MenuButton);
-            View _toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
-            _homeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
-            _newMemeButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
-            _userProfileButton = _toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
+            View toolbar = FindViewById<View>(Resource.Id.Captionmage_Include_Toolbar);
+            _homeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_HomeButton);
+            _newMemeButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_NewMemeButton);
+            _userProfileButton = toolbar.FindViewById<ImageButton>(Resource.Id.NavToolbar_UserProfileButton);
             _adView = FindViewById<AdView>(Resource.Id.UserProfile_AdView);
         }
 

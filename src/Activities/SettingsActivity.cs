@@ -43,19 +43,19 @@ namespace ModernMemeMaker.Activities
                 Intent intent = new Intent(Intent.ActionView, uri);
                 StartActivity(intent);
             };
-            CheckBoxPreference cb1 = (CheckBoxPreference)pref.FindPreference("pref_alwaysUpload");
-            CheckBoxPreference cb2 = (CheckBoxPreference)pref.FindPreference("pref_neverAskUpload");
+            CheckBoxPreference alwaysUploadCheckBox = (CheckBoxPreference)pref.FindPreference("pref_alwaysUpload");
+            CheckBoxPreference neverAskUploadCheckBox = (CheckBoxPreference)pref.FindPreference("pref_neverAskUpload");
             // "Always upload" and "never ask" exclude each other. Checking either one clears the
             // other.
-            cb2.PreferenceClick += delegate
+            neverAskUploadCheckBox.PreferenceClick += delegate
             {
-                if (cb2.Checked)
-                    cb1.Checked = false;
+                if (neverAskUploadCheckBox.Checked)
+                    alwaysUploadCheckBox.Checked = false;
             };
-            cb1.PreferenceClick += delegate
+            alwaysUploadCheckBox.PreferenceClick += delegate
             {
-                if (cb1.Checked)
-                    cb2.Checked = false;
+                if (alwaysUploadCheckBox.Checked)
+                    neverAskUploadCheckBox.Checked = false;
             };
         }
 

@@ -26,7 +26,7 @@ namespace ModernMemeMaker.Utils
         {
 			_context = c;
             _images = UseInbuiltMemesGallery ? Application.Context.Assets.List(GlobalValues.memesGalleryName).ToList() :
-                getUserGalleryImagesPath();
+                GetUserGalleryImageIds();
 
             _isFromInbuiltGallery = UseInbuiltMemesGallery;
 
@@ -114,10 +114,10 @@ namespace ModernMemeMaker.Utils
             }
         }
 
-        List<string> getUserGalleryImagesPath()
+        List<string> GetUserGalleryImageIds()
         {
             var list = new List<string>();
-            string path = null;
+            string imageId = null;
 			
             global::Android.Net.Uri uri = MediaStore.Images.Media.ExternalContentUri;
             string[] projection = { MediaStore.Images.Media.InterfaceConsts.Id };
@@ -130,8 +130,8 @@ namespace ModernMemeMaker.Utils
 			{
 				while (cursor.MoveToNext())
 				{
-					path = cursor.GetString(columnIndex);
-                    list.Add(path.ToString());
+					imageId = cursor.GetString(columnIndex);
+                    list.Add(imageId);
 				}
 			}
 			finally
