@@ -321,8 +321,7 @@ namespace ModernMemeMaker.Activities
         {
             // Reactions are fetched only for the ids of the memes loaded so far; later pages add
             // theirs in GetNewMemesPageAsync.
-            var res = await RestService.GetUserActionsFromMemesIdList(communityMemesList.Select(e => e.Id).ToList());
-            userActionsList = res;
+            userActionsList = await RestService.GetUserActionsFromMemesIdList(communityMemesList.Select(e => e.Id).ToList());
         }
 
         private void CheckIfUserHasReacted(CommunityMeme meme)
@@ -381,10 +380,7 @@ namespace ModernMemeMaker.Activities
             
             if (Helper.IsLoggedIn())
             {
-                // This is the same list, not a copy, so the new actions go straight into
-                // userActionsList.
-                var actions = userActionsList;
-                actions.AddRange(await RestService.GetUserActionsFromMemesIdList(newList.Select(e => e.Id).ToList()));
+                userActionsList.AddRange(await RestService.GetUserActionsFromMemesIdList(newList.Select(e => e.Id).ToList()));
             }
 
             IsGettingNewPage = false;

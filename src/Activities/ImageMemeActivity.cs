@@ -103,7 +103,7 @@ namespace ModernMemeMaker.Activities
 
             // Below Android M, permissions are granted at install time, so no runtime request is
             // needed.
-            if ((int)(Build.VERSION.SdkInt) < (int)BuildVersionCodes.M) {
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M) {
                 SetUp();
             } else {
                 TryGetPermissions();
@@ -238,7 +238,7 @@ namespace ModernMemeMaker.Activities
             field.Accessible = true;
             field.Get(popup);
             popup.Inflate(Resource.Menu.menu);
-            popup.MenuItemClick += new EventHandler<PopupMenu.MenuItemClickEventArgs>((s1, arg1) =>
+            popup.MenuItemClick += (s1, arg1) =>
             {
                 Intent intent;
 
@@ -279,7 +279,7 @@ namespace ModernMemeMaker.Activities
                         Helper.OpenRateApp(this);
                         break;
                 }
-            });
+            };
             popup.Show();
         }
 

@@ -172,11 +172,9 @@ namespace ModernMemeMaker.Activities
         private Bitmap GetResizedBitmap(Bitmap bm)
         {
             var scale = Math.Min((float)GlobalValues.maxWidth / bm.Width, (float)GlobalValues.maxHeight / bm.Height);
-            var imageWidth = bm.Width;
-            var imageHeight = bm.Height;
             Matrix matrix = new Matrix();
             matrix.PostScale(scale, scale);
-            Bitmap resizedBitmap = Bitmap.CreateBitmap(bm, 0, 0, imageWidth, imageHeight, matrix, false);
+            Bitmap resizedBitmap = Bitmap.CreateBitmap(bm, 0, 0, bm.Width, bm.Height, matrix, false);
             bm.Recycle();
             return resizedBitmap;
         }

@@ -373,8 +373,7 @@ namespace ModernMemeMaker.Activities
 
         public async Task GetUserReactionsAsync()
         {
-            List<UserAction> uActions = await RestService.GetUserActionsFromMemesIdList(communityMemesList.Select(e => e.Id).ToList());
-            userActionsList = uActions;
+            userActionsList = await RestService.GetUserActionsFromMemesIdList(communityMemesList.Select(e => e.Id).ToList());
         }
 
         void CheckIfUserHasReacted(CommunityMeme meme)

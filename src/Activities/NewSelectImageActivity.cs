@@ -197,7 +197,7 @@ namespace ModernMemeMaker.Activities
                 // dropped.
                 memeGalleryAdapter = new NewMemeGalleryAdapter(this, IsInbuiltGallerySelected(), _imagePreviewImageView);
                 _imageSelectionGridView.Adapter = memeGalleryAdapter;
-                ((BaseAdapter)(object)_imageSelectionGridView.Adapter).NotifyDataSetChanged();
+                ((BaseAdapter)_imageSelectionGridView.Adapter).NotifyDataSetChanged();
             };
 
             _nextTextView.Click += delegate(object sender, EventArgs args) 

@@ -83,7 +83,7 @@ namespace ModernMemeMaker.Activities
             PopupMenu menu = new PopupMenu(this, (View)parentView);
             Java.Lang.Reflect.Field field = menu.Class.GetDeclaredField("mPopup");
             field.Accessible = true;
-            Java.Lang.Object popupMenu = field.Get(menu);
+            field.Get(menu);
             menu.Inflate(Resource.Menu.MenuItems);
 
             menu.MenuItemClick += (s1, arg1) =>
@@ -168,9 +168,7 @@ namespace ModernMemeMaker.Activities
             _userProfile.UserName = userName;
 
             _mPager = FindViewById<ViewPager>(Resource.Id.UserProfile_ViewPager);
-            PagerAdapter _pagerAdapter = new CommunityMemeFragmentAdapter(this.SupportFragmentManager, this);
-            _pagerAdapter = new CommunityMemeFragmentAdapter(this.SupportFragmentManager, this);
-            _mPager.Adapter = _pagerAdapter;
+            _mPager.Adapter = new CommunityMemeFragmentAdapter(this.SupportFragmentManager, this);
             _mPager.OffscreenPageLimit = 5;
             _mPager.PageSelected += PagerOnSelectedAsync;
 

@@ -292,7 +292,7 @@ namespace ModernMemeMaker.Activities
             field.Accessible = true;
             field.Get(popup);
             popup.Inflate(Resource.Menu.menu);
-            popup.MenuItemClick += new EventHandler<PopupMenu.MenuItemClickEventArgs>((s1, arg1) =>
+            popup.MenuItemClick += (s1, arg1) =>
             {
                 Intent intent;
 
@@ -333,7 +333,7 @@ namespace ModernMemeMaker.Activities
                         Helper.OpenRateApp(this);
                         break;
                 }
-            });
+            };
             popup.Show();
         }
     }

@@ -39,7 +39,7 @@ namespace ModernMemeMaker.Classes
         {
             this.communityMeme = JsonConvert.DeserializeObject<CommunityMeme>(Arguments.GetString(COMMUNITY_MEME));
 
-            var view = (ViewGroup)inflater.Inflate(Resource.Layout.fragment_community_meme, container, false);
+            var view = inflater.Inflate(Resource.Layout.fragment_community_meme, container, false);
             indeterminateProgressBar = view.FindViewById<ProgressBar>(Resource.Id.indeterminateProgressBar);
             indeterminateProgressBar.Visibility = ViewStates.Visible;
             imageView = view.FindViewById<ImageView>(Resource.Id.communityMemeImageView);

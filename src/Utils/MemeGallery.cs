@@ -52,7 +52,7 @@ namespace ModernMemeMaker.Utils
             {
                 // The name comes from matchMemes, so a tap on a filtered list maps the row
                 // position to the filtered entry rather than the full list.
-                var assetFilename = listAdapter.matchMemes[e.Position]+"";
+                var assetFilename = listAdapter.matchMemes[e.Position];
                 parentActivity.imageMeme.originalImage = GetBitmapFromAsset(assetFilename);
                 parentActivity.imageMeme.memeBitmap = null;
                 // Clearing the search text fires the text-changed handler, which resets the
@@ -118,11 +118,10 @@ namespace ModernMemeMaker.Utils
                 return;
             }
             var rng = new Random();
-            int selected = 0;
             // The pick is taken from the current, possibly filtered, list; NextInt returns 0 up to
             // Count minus 1.
-            selected = rng.NextInt(listAdapter.Count);
-            var assetFilename = listAdapter.matchMemes[selected] + "";
+            int selected = rng.NextInt(listAdapter.Count);
+            var assetFilename = listAdapter.matchMemes[selected];
             if (string.IsNullOrEmpty(assetFilename))
             {
                 return;
