@@ -285,20 +285,20 @@ namespace ModernMemeMaker.Activities
                 return;
             }
 
-            var res = meme.Upvotes - meme.Downvotes;
-            if (res < 0)
+            var points = meme.Upvotes - meme.Downvotes;
+            if (points < 0)
             {
-                pointsTextView.Text = res.ToString();
+                pointsTextView.Text = points.ToString();
                 pointsTextView.SetTextColor(Color.Red);
             }
-            else if (res > 0)
+            else if (points > 0)
             {
-                pointsTextView.Text = "+" + res;
+                pointsTextView.Text = "+" + points;
                 pointsTextView.SetTextColor(Color.Green);
             }
             else
             {
-                pointsTextView.Text = res.ToString();
+                pointsTextView.Text = points.ToString();
                 pointsTextView.SetTextColor(Color.White);
             }
            

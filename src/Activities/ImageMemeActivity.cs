@@ -78,18 +78,18 @@ namespace ModernMemeMaker.Activities
                 if (granted) {
                     SetUp();
                 } else {
-                    var ad = new AlertDialog.Builder(this).Create();
-                    ad.SetMessage("App can't start without permissions! :(");
+                    var alert = new AlertDialog.Builder(this).Create();
+                    alert.SetMessage("App can't start without permissions! :(");
                     // Not cancelable, so the only way out is OK, which finishes the activity.
-                    ad.SetCancelable(false);
-                    ad.SetCanceledOnTouchOutside(false);
+                    alert.SetCancelable(false);
+                    alert.SetCanceledOnTouchOutside(false);
 
-                    ad.SetButton("OK", (c, e) =>
+                    alert.SetButton("OK", (c, e) =>
                     {
                         Finish();
                     });
 
-                    ad.Show();
+                    alert.Show();
                 }
             }
 
@@ -286,14 +286,14 @@ namespace ModernMemeMaker.Activities
         void ShareMemeButtonOnClick (object sender, EventArgs eventArgs)
         {
             if (string.IsNullOrEmpty(imageMeme.lastSavedPath)) {
-                var ad = new AlertDialog.Builder(this).Create();
-                ad.SetMessage("Please save a meme before sharing it.");
-                ad.SetCancelable(true);
-                ad.SetCanceledOnTouchOutside(true);
+                var alert = new AlertDialog.Builder(this).Create();
+                alert.SetMessage("Please save a meme before sharing it.");
+                alert.SetCancelable(true);
+                alert.SetCanceledOnTouchOutside(true);
 
-                ad.SetButton("OK", (c, e) => ad.Dismiss());
+                alert.SetButton("OK", (c, e) => alert.Dismiss());
 
-                ad.Show();
+                alert.Show();
             } else {
                 string fileType = "image/*";
                 var sharingIntent = new Intent(Intent.ActionSend);

@@ -164,16 +164,16 @@ namespace ModernMemeMaker.Classes
             if (memeBitmap.Width > memeBitmap.Height)
             {
                 squareBitmap = Bitmap.CreateBitmap(memeBitmap.Width, memeBitmap.Width, Bitmap.Config.Argb8888);
-                Canvas canvasC = new Canvas(squareBitmap);
-                canvasC.DrawColor(Color.White);
-                canvasC.DrawBitmap(memeBitmap, (squareBitmap.Width - memeBitmap.Width) / 2, (squareBitmap.Height - memeBitmap.Height) / 2, null);
+                Canvas squareCanvas = new Canvas(squareBitmap);
+                squareCanvas.DrawColor(Color.White);
+                squareCanvas.DrawBitmap(memeBitmap, (squareBitmap.Width - memeBitmap.Width) / 2, (squareBitmap.Height - memeBitmap.Height) / 2, null);
             }
             else if (memeBitmap.Height > memeBitmap.Width)
             {
                 squareBitmap = Bitmap.CreateBitmap(memeBitmap.Height, memeBitmap.Height, Bitmap.Config.Argb8888);
-                Canvas canvasC = new Canvas(squareBitmap);
-                canvasC.DrawColor(Color.White);
-                canvasC.DrawBitmap(memeBitmap, (squareBitmap.Width - memeBitmap.Width) / 2, (squareBitmap.Height - memeBitmap.Height) / 2, null);
+                Canvas squareCanvas = new Canvas(squareBitmap);
+                squareCanvas.DrawColor(Color.White);
+                squareCanvas.DrawBitmap(memeBitmap, (squareBitmap.Width - memeBitmap.Width) / 2, (squareBitmap.Height - memeBitmap.Height) / 2, null);
             }
             else
             {

@@ -63,10 +63,10 @@ namespace ModernMemeMaker.Utils
                 }
 
                 //This block of code is used for compress the image.You can skip it if you don't want to compress image. 
-                BitmapFactory.Options options2 = new BitmapFactory.Options();
-                options2.InSampleSize = scale;
+                BitmapFactory.Options sampleOptions = new BitmapFactory.Options();
+                sampleOptions.InSampleSize = scale;
                 var stream = ctx.ContentResolver.OpenInputStream(uri);
-                Bitmap bitmap = BitmapFactory.DecodeStream(stream, null, options2);
+                Bitmap bitmap = BitmapFactory.DecodeStream(stream, null, sampleOptions);
                 stream.Close();
                 return bitmap;
             }
